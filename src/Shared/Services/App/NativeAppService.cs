@@ -1,0 +1,27 @@
+using Microsoft.Maui.Devices;
+using Midify.Shared.Interfaces.App;
+using System.Runtime.CompilerServices;
+
+namespace Midify.Shared.Services.App;
+public class NativeAppService : INativeAppService
+{
+
+
+    public Task<string> GetPlatformType()
+    {
+        var platformType = PlatformType.Unknown;
+    #if ANDROID
+        platformType = PlatformType.Android;
+    #elif IOS
+        platformType = PlatformType.IOS;
+    #elif MACCATALYST
+        platformType = PlatformType.MacOS;
+    #elif WINDOWS
+        platformType = PlatformType.Windows;
+    #elif TIZEN
+        platformType = PlatformType.Tizen;
+    #endif
+        return Task.FromResult(platformType.ToString());
+    }
+
+}
