@@ -1,5 +1,4 @@
 using Android.OS;
-using Android.Provider;
 using Midify.Shared.Interfaces.File;
 using Microsoft.JSInterop;
 using Midify.Shared.JsInterop.File;

@@ -18,7 +18,7 @@ public class AppConfig
     public int? LastPageTutorial { get; set; } = 1;
     private void ResetAudioConversionUses()
     {
-        if (LastResetDate.Date < DateTime.UtcNow)
+        if (LastResetDate < DateTime.UtcNow)
         {
             AudioConversionUses = 3;
             LastResetDate = DateTime.UtcNow.Date.AddDays(1);
