@@ -10,7 +10,7 @@ using Midify.Shared.JsInterop.File;
 namespace Midify.Components;
 
 [Route("/")]
-public class Main : ComponentBase
+public class Main : ComponentBase, IDisposable
 {
     [Inject] private INativeAppService NativeAppService { get; set; }
     [Microsoft.AspNetCore.Components.Inject] private IMidiFilePicker FilePicker { get; set; }

@@ -75,7 +75,9 @@ public class WebView
     public async Task<string?> EvaluateJavascript(string script)
     {
         var result = await SendAsync("Runtime.evaluate", new { expression = script, awaitPromise = true, returnByValue = true });
-        return result.GetProperty("result").TryGetProperty("value", out var value) ? value.ToString() : null;
+        if (!result.GetProperty("result").TryGetProperty("value", out var value))
+            return null;
+        return value.ValueKind == JsonValueKind.String ? value.GetString() : value.GetRawText();
     }
 
     public void Destroy()

@@ -1,5 +1,7 @@
 using Android.Runtime;
+using Microsoft.AspNetCore.Components.WebView.Maui;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui;
 using Midify.Shared.Interfaces.App;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -20,5 +22,42 @@ internal static class Device
         var application = new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
         application.OnCreate();
         return application.Services.GetRequiredService<IAppInteropService>();
+    }
+}
+
+/// <summary>The phone with the app launched on a new device folder, and what its editor page shows.</summary>
+public abstract class PhoneTests : IDisposable
+{
+    protected PhoneTests()
+    {
+        Device.New();
+        new FileHandlerInteropService(null!, null!).GetPendingFileData();
+        Phone.Start();
+    }
+
+    public void Dispose() => Phone.Type("back");
+
+    protected static Android.Webkit.WebView WebView() =>
+        (Android.Webkit.WebView)((IVisualTreeElement)Application.Current!.Windows[^1].Page!)
+            .GetVisualTreeDescendants().OfType<BlazorWebView>().Single().Handler!.PlatformView!;
+
+    /// <summary>The text of the page's element once it has some.</summary>
+    protected static async Task<string> ShownAsync(string id)
+    {
+        for (var tries = 0; tries < 300; tries++)
+        {
+            var text = await WebView().EvaluateJavascript($"document.getElementById('{id}')?.textContent ?? ''");
+            if (!string.IsNullOrEmpty(text))
+                return text;
+            await Task.Delay(100);
+        }
+        return "";
+    }
+
+    protected static string Song(string name, int size)
+    {
+        var file = Path.Combine(Device.Folder, name);
+        File.WriteAllBytes(file, new byte[size]);
+        return file;
     }
 }
