@@ -36,10 +36,18 @@ namespace Midify
                     ComponentType = typeof(Main)
                 };
                 blazorWebView.RootComponents.Add(root);
+                blazorWebView.UrlLoading += OnUrlLoading;
 
               
                 stackLayout.Children.Add(blazorWebView);
             }
+        }
+
+        // Hosts the policy allows load in the web view; other links open in the device's browser.
+        private void OnUrlLoading(object? sender, UrlLoadingEventArgs e)
+        {
+            if (_policy.ShouldLoadUrlInWebView(e.Url.ToString()))
+                e.UrlLoadingStrategy = UrlLoadingStrategy.OpenInWebView;
         }
 
         protected override void OnDisappearing()

@@ -80,3 +80,13 @@ public class AppTests
     [Fact]
     public async Task PlatformIsAndroid() => Assert.Equal("Android", await _app.GetPlatformType());
 }
+
+public class TranslateTests
+{
+    [Theory]
+    [InlineData("AppName", "Midify")]
+    [InlineData("NoSuchKey", "NoSuchKey")]
+    [InlineData(null, "")]
+    public void TranslateGivesTheStringElseTheKey(string? key, string text) =>
+        Assert.Equal(text, new TranslateExtension { Text = key! }.ProvideValue(null!));
+}

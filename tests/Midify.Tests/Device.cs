@@ -28,8 +28,15 @@ internal static class Device
 /// <summary>The phone with the app launched on a new device folder, and what its editor page shows.</summary>
 public abstract class PhoneTests : IDisposable
 {
+    private static readonly StringWriter Output = new();
+    private static readonly TextWriter Console = TextWriter.Synchronized(Output);
+
+    static PhoneTests() => System.Console.SetOut(Console);
+
     protected PhoneTests()
     {
+        lock (Console)
+            Output.GetStringBuilder().Clear();
         Device.New();
         new FileHandlerInteropService(null!, null!).GetPendingFileData();
         Phone.Start();
@@ -41,17 +48,42 @@ public abstract class PhoneTests : IDisposable
         (Android.Webkit.WebView)((IVisualTreeElement)Application.Current!.Windows[^1].Page!)
             .GetVisualTreeDescendants().OfType<BlazorWebView>().Single().Handler!.PlatformView!;
 
-    /// <summary>The text of the page's element once it has some.</summary>
-    protected static async Task<string> ShownAsync(string id)
+    /// <summary>What the phone has printed since the test began.</summary>
+    protected static string Printed
     {
-        for (var tries = 0; tries < 300; tries++)
+        get
         {
-            var text = await WebView().EvaluateJavascript($"document.getElementById('{id}')?.textContent ?? ''");
-            if (!string.IsNullOrEmpty(text))
-                return text;
-            await Task.Delay(100);
+            lock (Console)
+                return Output.ToString();
+        }
+    }
+
+    /// <summary>The text of the page's element once it has some.</summary>
+    protected static Task<string> ShownAsync(string id) => WaitAsync($"document.getElementById('{id}')?.textContent ?? ''");
+
+    /// <summary>The script's value in the page once it is not empty.</summary>
+    protected static async Task<string> WaitAsync(string script)
+    {
+        for (var tries = 0; tries < 300; tries++, await Task.Delay(100))
+        {
+            try
+            {
+                if (await WebView().EvaluateJavascript(script) is { Length: > 0 } text)
+                    return text;
+            }
+            catch (InvalidOperationException)
+            {
+                // The page is being replaced.
+            }
         }
         return "";
+    }
+
+    protected static async Task PrintedAsync(string text)
+    {
+        for (var tries = 0; tries < 300 && !Printed.Contains(text); tries++)
+            await Task.Delay(100);
+        Assert.Contains(text, Printed);
     }
 
     protected static string Song(string name, int size)
