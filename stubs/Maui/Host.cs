@@ -61,7 +61,7 @@ namespace Microsoft.Maui
             var windowHandler = new HostWindowHandler();
             windowHandler.SetMauiContext(_context);
             _window.Handler = windowHandler;
-            _window.Content.Handler = new HostPageHandler();
+            _window.Content!.Handler = new HostPageHandler();
             _window.Created();
             _window.Activated();
             foreach (var view in WebViews().Where(view => view.Handler == null))
