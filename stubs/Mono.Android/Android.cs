@@ -55,7 +55,7 @@ namespace Android.Content
     using Android.Net;
 
     [Flags]
-    public enum ActivityFlags { GrantReadUriPermission = 1, NewTask = 0x10000000 }
+    public enum ActivityFlags { GrantReadUriPermission = 1 }
 
     public class Context
     {
