@@ -101,14 +101,14 @@ public class WebView
     {
         var portFile = Path.Combine(_profile, "DevToolsActivePort");
         var deadline = DateTime.UtcNow.AddSeconds(30);
-        while (!File.Exists(portFile) || (await File.ReadAllLinesAsync(portFile)).Length < 2)
+        string[] lines;
+        while ((lines = File.Exists(portFile) ? await File.ReadAllLinesAsync(portFile) : []).Length < 2)
         {
             if (_chromium.HasExited || DateTime.UtcNow > deadline)
                 throw new InvalidOperationException("Chromium did not open its DevTools port.");
             await Task.Delay(50);
         }
-        var port = (await File.ReadAllLinesAsync(portFile))[0];
-        DevToolsUrl = $"http://127.0.0.1:{port}";
+        DevToolsUrl = $"http://127.0.0.1:{lines[0]}";
         using var http = new HttpClient();
         var targets = JsonDocument.Parse(await http.GetStringAsync($"{DevToolsUrl}/json/list")).RootElement;
         var page = targets.EnumerateArray().First(t => t.GetProperty("type").GetString() == "page");
