@@ -186,8 +186,8 @@ public class FileHandlerInteropService : IFileHandlerInteropService
     }
 
     /// <summary>
-    /// Stores the file as pending and also broadcasts it, so both a listening editor and one that
-    /// loads later can receive it.
+    /// Stores the file as pending and also broadcasts it: a listening editor takes the pending copy
+    /// when the message reaches it, else one that loads later receives it.
     /// </summary>
     public async Task HandleIncomingFile(string filePath)
     {

@@ -23,6 +23,8 @@ public class Main : ComponentBase, IDisposable
             this,
             async (r, m) =>
             {
+                // Delivered here, so the pending copy is taken and a later editor does not load it again.
+                IPlatformApplication.Current?.Services.GetService<IFileHandlerInteropService>()?.GetPendingFileData();
                 OnMessageReceived(m?.Value);
             }
         );

@@ -28,13 +28,17 @@ public class StartTests : PhoneTests
     }
 
     [Fact]
-    public async Task FileOpenedWhileTheEditorRunsReachesThePage()
+    public async Task FileOpenedWhileTheEditorRunsReachesThePageOnce()
     {
         await ShownAsync("config");
 
         Phone.Type($"open {Song("song.mid", 14)}");
 
         Assert.Equal("song.mid (audio/midi, 14 bytes)", await ShownAsync("song"));
+        Phone.Type("back");
+        Phone.Type("launch");
+        await ShownAsync("config");
+        Assert.Equal("", await WebView().EvaluateJavascript("document.getElementById('song').textContent"));
     }
 
     [Fact]
