@@ -13,9 +13,9 @@ public class NativeAppService : INativeAppService
     #if ANDROID
         platformType = PlatformType.Android;
     #elif IOS
-        platformType = PlatformType.IOS;
+        platformType = PlatformType.iOS;
     #elif MACCATALYST
-        platformType = PlatformType.MacOS;
+        platformType = PlatformType.MacCatalyst;
     #elif WINDOWS
         platformType = PlatformType.Windows;
     #elif TIZEN

@@ -13,6 +13,7 @@ namespace Midify.Shared.Services.App
         Android,
         iOS,
         Windows,
-        MacCatalyst
+        MacCatalyst,
+        Tizen
     }
 }
