@@ -43,7 +43,9 @@ public class AppConfig
 
     private string GetSystemLanguage()
     {
-        var language = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
+        var culture = CultureInfo.CurrentUICulture;
+        // Traditional Chinese (zh-Hant, zh-TW, zh-HK, ...) is region-tagged so it maps apart from Simplified.
+        var language = culture.Name == "zh-Hant" || culture.Parent.Name == "zh-Hant" ? "zh-TW" : culture.TwoLetterISOLanguageName;
         return MapLanguage(language);
     }
 
