@@ -1,5 +1,6 @@
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.JSInterop;
 using Microsoft.Maui;
@@ -13,9 +14,9 @@ namespace Midify.Components;
 public class Main : ComponentBase, IDisposable
 {
     [Inject] private INativeAppService NativeAppService { get; set; }
-    [Microsoft.AspNetCore.Components.Inject] private IMidiFilePicker FilePicker { get; set; }
-    [Microsoft.AspNetCore.Components.Inject] private IJSRuntime JSRuntime { get; set; }
-    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder) { }
+    [Inject] private IMidiFilePicker FilePicker { get; set; }
+    [Inject] private IJSRuntime JSRuntime { get; set; }
+    protected override void BuildRenderTree(RenderTreeBuilder builder) { }
 
     protected override async Task OnInitializedAsync()
     {
@@ -41,7 +42,7 @@ public class Main : ComponentBase, IDisposable
         {
             var fileHandlerService = new FileHandlerInteropService(JSRuntime, FilePicker);
             await JSRuntime.InvokeVoidAsync("setFileInteropHelper", DotNetObjectReference.Create(fileHandlerService));
-            // Step 2: Pass the DotNetObjectReference to your helper
+            // Pass the DotNetObjectReference to the page's app helper
             var appInterop = IPlatformApplication.Current?.Services.GetService<IAppInteropService>();
             await JSRuntime.InvokeVoidAsync("setAppInteropHelper", DotNetObjectReference.Create(appInterop));
 
