@@ -6,8 +6,6 @@ using System.Text.Json;
 using Android.Content;
 using AndroidX.Core.Content;
 using HeyRed.Mime;
-using Midify.Shared.Interfaces.File;
-using Midify.Shared.JsInterop.File;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Storage;
 using CommunityToolkit.Mvvm.Messaging;

@@ -1,5 +1,3 @@
-using Microsoft.Maui.Storage;
-
 namespace Midify.Shared.Services.File;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Storage;
